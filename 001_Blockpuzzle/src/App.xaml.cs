@@ -34,7 +34,7 @@ namespace Blockpuzzle
 		/// <param name="e">初期化イベントデータ</param>
 		protected override void OnStartup( StartupEventArgs e )
 		{
-			Win32API.SetProcessDpiAwarenessContext( Win32API.DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE_V2 );
+			Win32API.SetProcessDpiAwarenessContext( Win32API.DPI_AWARENESS_CONTEXT.PROCESS_PER_MONITOR_AWARE_V2 );
 			base.OnStartup( e );
 
 			// 実パスを取得

@@ -60,7 +60,7 @@ namespace Blockpuzzle
         {
             // Hands the move to Windows through WM_SYSCOMMAND, as the native system menu would,
             // instead of moving the window in WPF code.
-            Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr(0xF010), IntPtr.Zero);
+            Win32API.SendMessage(Handle, (int)WindowMessage.SYSCOMMAND, new IntPtr(0xF010), IntPtr.Zero);
         }
         //------------------------------------------------------------------------------
         //! @brief  　クリックイベント: 閉じる

@@ -1,0 +1,26 @@
+// 作者の ControlLibrary の代用品（どこにも公開されていない）。呼び出し側のコードから書き起こしたもの。
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace ControlLibrary
+{
+	/// <summary>
+	/// プロパティ変更通知の基底クラス
+	/// </summary>
+	public class ViewModelBase : INotifyPropertyChanged
+	{
+		/// <summary>
+		/// プロパティ変更イベント
+		/// </summary>
+		public event PropertyChangedEventHandler? PropertyChanged;
+
+		/// <summary>
+		/// プロパティ変更を通知する
+		/// </summary>
+		/// <param name="name">プロパティ名</param>
+		protected void OnPropertyChanged([CallerMemberName] string? name = null)
+		{
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+		}
+	}
+}

@@ -1,4 +1,4 @@
-// 作者の ControlLibrary の代用品（どこにも公開されていない）。呼び出し側のコードから書き起こしたもの。
+// Stand-in for the maker's ControlLibrary (not served anywhere), written from its callers.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

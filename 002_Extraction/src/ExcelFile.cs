@@ -386,6 +386,37 @@ namespace Extraction
         {
             return (object[,])_worksheet.Range[addresso].Value;
         }
+        /// <summary>
+        /// 列（または列の範囲）で値のある最終行の取得
+        /// </summary>
+        /// <param name="colum">列（"A"）または列の範囲（"A:J"）</param>
+        /// <returns>最終行（値がないとき、失敗したときは0）</returns>
+        public int GetMaxRow(string colum)
+        {
+            Range range = null;
+            Range last = null;
+            try
+            {
+                string address = colum.Contains(':') ? colum : colum + ":" + colum;
+                range = _worksheet.Range[address];
+                last = range.Find("*", Type.Missing, XlFindLookIn.xlValues, XlLookAt.xlPart,
+                    XlSearchOrder.xlByRows, XlSearchDirection.xlPrevious);
+                if (last == null)
+                {
+                    return 0;
+                }
+                return last.Row;
+            }
+            catch
+            {
+                return 0;
+            }
+            finally
+            {
+                this.ReleaseObj(ref last);
+                this.ReleaseObj(ref range);
+            }
+        }
         #endregion
         #region 図
         /// <summary>

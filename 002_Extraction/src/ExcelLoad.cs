@@ -37,7 +37,7 @@ namespace Extraction
                 var col2 = ExcelUtil.FromBase26(sheet.MaxColum);
                 for (int col = 1; col <= ColumSize; col++)
                 {
-                    if ((col1 <= col) && (col <= col2))
+                    if (col1 + col - 1 <= col2)
                     {
                         var data = new HeadData()
                         {
@@ -120,7 +120,7 @@ namespace Extraction
                     int index = 0;
                     for (int col = 1; col <= ColumSize; col++)
                     {
-                        if ((col1 <= col) && (col <= col2))
+                        if (col1 + col - 1 <= col2)
                         {
                             data.DIM[index] = dims[row, col]?.ToString();
                             index++;

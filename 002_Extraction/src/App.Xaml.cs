@@ -87,7 +87,7 @@ namespace Extraction
             }
 
             // 言語の取得
-            Properties.Resources.Culture = Lang.SetCultureInfo(urlLang);
+            Extraction.Properties.Resources.Culture = Lang.SetCultureInfo(urlLang);
 
             // カラーテーマを取得
             _ = ColorTheme.DllHook(false, true);
@@ -95,7 +95,7 @@ namespace Extraction
             // Excelが存在しない場合は警告を表示する
             if (ExcelUtil.Available() == false)
             {
-                _ = MsgBox.Show(null, Properties.Resources.E_EXCEL, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Warning);
+                _ = MsgBox.Show(null, Extraction.Properties.Resources.E_EXCEL, Extraction.Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
 
             // 設定ファイル読み込み
@@ -113,7 +113,7 @@ namespace Extraction
         /// <param name="hwnd"></param>
         public static void AboutDlg(nint hwnd)
         {
-            VerInfo.Title = Properties.Resources.AppName + @" Version " + VerInfo.VersionStr;
+            VerInfo.Title = Extraction.Properties.Resources.AppName + @" Version " + VerInfo.VersionStr;
             VerInfo.VectorUrl = @"https://www.vector.co.jp/soft/winnt/util/se525407.html";
             VerInfo.Copyright = @"Copyright 2023-2026.";
             VerInfo.IconImage = new(new Uri("pack://application:,,,/Resources/Extraction.ico"));

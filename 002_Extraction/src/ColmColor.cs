@@ -26,7 +26,7 @@ namespace Extraction
 		public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
 		{
 			if (parameter is string tag
-				&& GetMainWindow() is MainWindow mw
+				&& Application.Current?.MainWindow is MainWindow mw
 				&& mw.SortColumn(tag))
 			{
 				return _SortBrush;
@@ -40,20 +40,6 @@ namespace Extraction
 		public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
 		{
 			throw new NotSupportedException();
-		}
-
-		/// <summary>
-		/// メイン画面 (Application.MainWindow が別のウィンドウの時は一覧から探す)
-		/// </summary>
-		/// <returns></returns>
-		private static MainWindow? GetMainWindow()
-		{
-			Application? app = Application.Current;
-			if (null == app)
-			{
-				return null;
-			}
-			return app.MainWindow as MainWindow ?? app.Windows.OfType<MainWindow>().FirstOrDefault();
 		}
 
 		/// <summary>

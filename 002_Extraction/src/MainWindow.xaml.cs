@@ -108,14 +108,6 @@ namespace Extraction
 			// Column
 			listView.SizeChanged += listView_SizeChanged;
 			AdjustColumn();
-		}
-
-		protected override void OnSourceInitialized(EventArgs e)
-		{
-			base.OnSourceInitialized(e);
-			Win32API.SetWindowPosition(Properties.Settings.Default.MainWindow, this, true, false);
-			//メッセージフック
-			HwndSource.FromHwnd(this.Handle).AddHook(new HwndSourceHook(WndProc));
 
 			if (string.IsNullOrEmpty(cmbFile.Text))
 			{
@@ -126,6 +118,14 @@ namespace Extraction
 				Load_Click(this, new RoutedEventArgs());
 				_ = SetSortColumn();
 			}
+		}
+
+		protected override void OnSourceInitialized(EventArgs e)
+		{
+			base.OnSourceInitialized(e);
+			Win32API.SetWindowPosition(Properties.Settings.Default.MainWindow, this, true, false);
+			//メッセージフック
+			HwndSource.FromHwnd(this.Handle).AddHook(new HwndSourceHook(WndProc));
 		}
 
 		// Column

@@ -51,14 +51,12 @@ namespace Microsoft.Office.Interop.Excel
 
     public enum XlLookAt
     {
-        xlWhole = 1,
         xlPart = 2,
     }
 
     public enum XlSearchOrder
     {
         xlByRows = 1,
-        xlByColumns = 2,
     }
 
     public enum XlSearchDirection

@@ -3,7 +3,6 @@
 // held in memory; its Value is read as Excel gives it.
 
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Text.RegularExpressions;
 
 namespace Microsoft.Office.Interop.Excel;
@@ -20,9 +19,8 @@ public interface Range
     int Row { get; }
 
     /// <summary>
-    /// The first cell (after the range's top-left cell, going round) whose value matches
-    /// <paramref name="what"/> (wildcards * and ?, case-insensitive); null when none.
-    /// Only values are searched.
+    /// Only "*" (any value), searched by rows: the first cell that holds a value, or with
+    /// xlPrevious the last one; null when none.
     /// </summary>
     Range Find(object what, object after = null, object lookIn = null, object lookAt = null,
         object searchOrder = null, XlSearchDirection searchDirection = XlSearchDirection.xlNext);
@@ -44,7 +42,7 @@ public sealed class RangeIndexer
 
     public Range this[object cell1] => this[cell1, null];
 
-    /// <summary>Each argument an address ("A1", "B2:D10", "A:J", "1:3") or a Range; two give the area spanning both.</summary>
+    /// <summary>Each argument an address ("A1", "B2:D10", "A:J") or a Range; two give the area spanning both.</summary>
     public Range this[object cell1, object cell2]
     {
         get
@@ -83,10 +81,6 @@ public sealed class RangeIndexer
             {
                 return Make(1, c1 + left - 1, sheet.MaxRows, c2 + left - 1);
             }
-            if (whole && c1 == 0 && c2 == 0 && 0 < r1 && 0 < r2)
-            {
-                return Make(r1 + top - 1, 1, r2 + top - 1, sheet.MaxColumns);
-            }
         }
         throw CellArea.BadAddress();
     }
@@ -100,7 +94,7 @@ public sealed class RangeIndexer
         return new CellArea(sheet, Math.Min(r1, r2), Math.Min(c1, c2), Math.Max(r1, r2), Math.Max(c1, c2));
     }
 
-    /// <summary>"B12" -> (12, 2), "B" -> (0, 2), "12" -> (12, 0).</summary>
+    /// <summary>"B12" -> (12, 2), "B" -> (0, 2).</summary>
     private static (int Row, int Column) Part(string part)
     {
         var m = Regex.Match(part, "^([A-Z]{0,3})([0-9]{0,7})$");
@@ -169,100 +163,31 @@ internal sealed class CellArea : Range
             }
             return values;
         }
-        set
-        {
-            // Only in memory: the stand-in never saves.
-            if (value is Array { Rank: 2 } array)
-            {
-                int rows = Math.Min(array.GetLength(0), Bottom - Top + 1);
-                int columns = Math.Min(array.GetLength(1), Right - Left + 1);
-                for (int i = 0; i < rows; i++)
-                {
-                    for (int j = 0; j < columns; j++)
-                    {
-                        Sheet.SetCell(Top + i, Left + j,
-                            array.GetValue(array.GetLowerBound(0) + i, array.GetLowerBound(1) + j));
-                    }
-                }
-                return;
-            }
-            for (int r = Top; r <= Bottom; r++)
-            {
-                for (int c = Left; c <= Right; c++)
-                {
-                    Sheet.SetCell(r, c, value);
-                }
-            }
-        }
+        set => throw new NotSupportedException("Writing cells is not available without Excel.");
     }
 
     public Range Find(object what, object after = null, object lookIn = null, object lookAt = null,
         object searchOrder = null, XlSearchDirection searchDirection = XlSearchDirection.xlNext)
     {
-        var pattern = Wildcard(Convert.ToString(what) ?? "", Equals(lookAt, XlLookAt.xlWhole));
-        bool byColumns = Equals(searchOrder, XlSearchOrder.xlByColumns);
-        bool next = searchDirection != XlSearchDirection.xlPrevious;
-        // Position of a cell in the search order.
-        long Key(int r, int c) => byColumns ? (long)c * 2_000_000 + r : (long)r * 20_000 + c;
-
-        var start = after as CellArea ?? this;
-        long startKey = Key(start.Top, start.Left);
-        long? wrapped = null;
-        long? found = null;
-        (int, int) wrappedCell = default;
-        (int, int) foundCell = default;
+        if (!"*".Equals(what))
+        {
+            throw new NotSupportedException("Only \"*\" can be searched without Excel.");
+        }
+        bool previous = searchDirection == XlSearchDirection.xlPrevious;
         int lastRow = Math.Min(Bottom, Sheet.UsedRows);
         int lastColumn = Math.Min(Right, Sheet.UsedColumns);
-        for (int r = Top; r <= lastRow; r++)
+        for (int i = 0; i <= lastRow - Top; i++)
         {
-            for (int c = Left; c <= lastColumn; c++)
+            int r = previous ? lastRow - i : Top + i;
+            for (int j = 0; j <= lastColumn - Left; j++)
             {
-                object value = Sheet.GetCell(r, c);
-                string text = value is bool b ? (b ? "TRUE" : "FALSE") : Convert.ToString(value);
-                if (string.IsNullOrEmpty(text) || !pattern.IsMatch(text))
+                int c = previous ? lastColumn - j : Left + j;
+                if (!string.IsNullOrEmpty(Convert.ToString(Sheet.GetCell(r, c))))
                 {
-                    continue;
-                }
-                long key = Key(r, c);
-                // The first match after the start cell, else (going round) the first in order.
-                if (wrapped == null || (next ? key < wrapped : wrapped < key))
-                {
-                    wrapped = key;
-                    wrappedCell = (r, c);
-                }
-                if ((next ? startKey < key : key < startKey) &&
-                    (found == null || (next ? key < found : found < key)))
-                {
-                    found = key;
-                    foundCell = (r, c);
+                    return new CellArea(Sheet, r, c, r, c);
                 }
             }
         }
-        if (wrapped == null)
-        {
-            return null;
-        }
-        var (row, column) = found != null ? foundCell : wrappedCell;
-        return new CellArea(Sheet, row, column, row, column);
-    }
-
-    /// <summary>Excel's wildcards: * any text, ? one character, ~ takes the next one as it is.</summary>
-    private static Regex Wildcard(string what, bool whole)
-    {
-        var sb = new StringBuilder();
-        for (int i = 0; i < what.Length; i++)
-        {
-            char ch = what[i];
-            if (ch == '~' && i + 1 < what.Length)
-            {
-                sb.Append(Regex.Escape(what[++i].ToString()));
-            }
-            else
-            {
-                sb.Append(ch switch { '*' => ".*", '?' => ".", _ => Regex.Escape(ch.ToString()) });
-            }
-        }
-        string body = whole ? "^(?:" + sb + ")$" : sb.ToString();
-        return new Regex(body, RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
+        return null;
     }
 }

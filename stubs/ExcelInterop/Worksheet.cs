@@ -50,19 +50,6 @@ public class Worksheet
         return (column < 1 || cells.Length < column) ? null : cells[column - 1];
     }
 
-    /// <summary>Only in memory: nothing is ever saved.</summary>
-    internal void SetCell(int row, int column, object value)
-    {
-        while (rows.Count < row) { rows.Add(Array.Empty<object>()); }
-        var cells = rows[row - 1];
-        if (cells.Length < column)
-        {
-            Array.Resize(ref cells, column);
-            rows[row - 1] = cells;
-        }
-        cells[column - 1] = value;
-    }
-
     public Shapes Shapes =>
         throw new NotSupportedException("Shapes are not available without Excel.");
 

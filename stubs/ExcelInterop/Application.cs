@@ -81,13 +81,16 @@ public class Workbook
 
         // Excel's older formats (and ExcelDataReader's defaults) need the code page encodings.
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-        bool biff = string.Equals(Path.GetExtension(fullName), ".xls", StringComparison.OrdinalIgnoreCase);
+        string extension = Path.GetExtension(fullName).ToLowerInvariant();
+        bool biff = extension == ".xls";
+        // Other files are opened as text, as Excel does: one sheet named after the file.
+        bool text = extension is not (".xls" or ".xlsx" or ".xlsm" or ".xlsb");
         int maxRows = biff ? 65536 : 1048576;
         int maxColumns = biff ? 256 : 16384;
 
         var list = new List<Worksheet>();
         using (var stream = File.Open(fullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-        using (var reader = ExcelReaderFactory.CreateReader(stream))
+        using (var reader = text ? ExcelReaderFactory.CreateCsvReader(stream) : ExcelReaderFactory.CreateReader(stream))
         {
             do
             {
@@ -101,7 +104,7 @@ public class Workbook
                     }
                     rows.Add(row);
                 }
-                list.Add(new Worksheet(reader.Name, rows, maxRows, maxColumns));
+                list.Add(new Worksheet(text ? Path.GetFileNameWithoutExtension(fullName) : reader.Name, rows, maxRows, maxColumns));
             }
             while (reader.NextResult());
         }

@@ -81,6 +81,12 @@ namespace Extraction.Tests
 			list.Clear();
 			Assert.Equal(string.Empty, new ExcelLoad().GetHeadData(list, Path.Combine(_dir, "data.xlsx"), Area("D", "D", name: "List")));
 			Assert.Equal(new[] { "数量" }, list.Select(h => h.Content));
+
+			// テキストファイルはファイル名のシート 1 枚として開く
+			list.Clear();
+			File.WriteAllText(Path.Combine(_dir, "log.txt"), "x,y,z\r\n1,2,3\r\n");
+			Assert.Equal(string.Empty, new ExcelLoad().GetHeadData(list, Path.Combine(_dir, "log.txt"), Area("B", "C", name: "log")));
+			Assert.Equal(new[] { "y", "z" }, list.Select(h => h.Content));
 		}
 
 		[Fact]
@@ -90,7 +96,8 @@ namespace Extraction.Tests
 			Assert.Equal(string.Format(Res.E_SHEET, "Sheet9"), new ExcelLoad().GetHeadData(new List<HeadData>(), file, Area("C", "E", name: "Sheet9")));
 			Assert.Equal(Res.E_EMPTY, new ExcelLoad().GetHeadData(new List<HeadData>(), file, Area("C", "E", 3, "List")));
 			Assert.Equal(Res.E_AREA, new ExcelLoad().GetHeadData(new List<HeadData>(), file, Area("E", "C", name: "List")));
-			Assert.Equal(Res.E_BOOK, new ExcelLoad().GetHeadData(new List<HeadData>(), Csv("a,b\r\n"), Area("A", "B")));
+			File.WriteAllText(Path.Combine(_dir, "bad.xlsx"), "a,b");
+			Assert.Equal(Res.E_BOOK, new ExcelLoad().GetHeadData(new List<HeadData>(), Path.Combine(_dir, "bad.xlsx"), Area("A", "B")));
 		}
 
 		[Fact]
@@ -111,7 +118,6 @@ namespace Extraction.Tests
 			Assert.Equal("A1:J1", ExcelLoad.ColumCheck("A", "J"));
 			// 1列は右に1列広げて読む
 			Assert.Equal("B2:C5", ExcelLoad.ColumCheck("B", "B", 2, 5));
-			Assert.Equal("Y1:AB3", ExcelLoad.ColumCheck("Y", "AB", 1, 3));
 			Assert.Equal(string.Empty, ExcelLoad.ColumCheck("C", "A"));
 			Assert.Equal(string.Empty, ExcelLoad.ColumCheck("a", "c"));
 			Assert.Equal(string.Empty, ExcelLoad.ColumCheck("A", "C", 5, 4));

@@ -2,7 +2,6 @@ using ControlLibrary;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Interop;
 
 namespace Extraction
@@ -158,24 +157,6 @@ namespace Extraction
 		private void Down_Click(object sender, RoutedEventArgs e)
 		{
 			MoveItem(1);
-		}
-
-		/// <summary>
-		/// スペースキーで選択項目のチェックを切り替える
-		/// </summary>
-		/// <param name="sender"></param>
-		/// <param name="e"></param>
-		private void ListData_KeyDown(object sender, KeyEventArgs e)
-		{
-			if (Key.Space != e.Key || e.OriginalSource is CheckBox)
-			{
-				return;
-			}
-			if (ListData.SelectedItem is CheckedListBoxItem item)
-			{
-				item.IsChecked = !item.IsChecked;
-				e.Handled = true;
-			}
 		}
 
 		/// <summary>

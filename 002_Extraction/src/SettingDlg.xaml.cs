@@ -120,10 +120,6 @@ namespace Extraction
 			// ファイルからヘッダーを読む (成功時は MainWindow の列も更新される)
 			List<HeadData> list = new List<HeadData>();
 			string message = main.HeadCheck(list, sheet);
-			if (string.IsNullOrEmpty(message) && 0 == list.Count)
-			{
-				message = Properties.Resources.E_HEAD;
-			}
 			if (!string.IsNullOrEmpty(message))
 			{
 				MsgBox.Show(this, message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Warning);

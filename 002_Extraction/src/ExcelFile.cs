@@ -53,6 +53,7 @@ namespace Extraction
                     this.Close();
                     this.ReleaseObj(ref _workbook);
                 }
+                this.ReleaseObj(ref _workbooks);
                 if (_application != null)
                 {
                     _application.Quit();
@@ -83,12 +84,13 @@ namespace Extraction
             if (isOpen)
             {
                 this.Close();
+                this.ReleaseObj(ref _workbook);
             }
             try
             {
                 _application.DisplayAlerts = false;
                 _application.Visible = false;
-                _workbook = _application.Workbooks.Open(fileName, Type.Missing,
+                _workbook = _workbooks.Open(fileName, Type.Missing,
                     readOnly, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                     Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                     Type.Missing, Type.Missing, Type.Missing);
@@ -224,7 +226,7 @@ namespace Extraction
             for (int i2 = _workbook.Worksheets.Count;
                 0 < i2; i2--)
             {
-                Worksheet sheet = _workbook.Sheets[i2];
+                Worksheet sheet = _workbook.Worksheets[i2];
                 if (name == sheet.Name)
                 {
                     return true;
@@ -287,6 +289,7 @@ namespace Extraction
                         dynamic ole = shape.DrawingObject;
                         result = (0 < (int)ole.Value);
                     }
+                    this.ReleaseObj(ref shape);
                 }
             }
             catch
@@ -375,7 +378,7 @@ namespace Extraction
         /// <returns></returns>
         public object[,] ReadRange(string from, string to)
         {
-            return (object[,])_worksheet.Range[from, to].Value;
+            return ToArray(_worksheet.Range[from, to].Value);
         }
         /// <summary>
         /// 領域で指定し読み出し
@@ -384,7 +387,22 @@ namespace Extraction
         /// <returns></returns>
         public object[,] ReadRange(string addresso)
         {
-            return (object[,])_worksheet.Range[addresso].Value;
+            return ToArray(_worksheet.Range[addresso].Value);
+        }
+        /// <summary>
+        /// 1セルの値（配列でない）は 1 行 1 列の配列にする
+        /// </summary>
+        /// <param name="value">Range.Value</param>
+        /// <returns></returns>
+        private static object[,] ToArray(object value)
+        {
+            if (value is object[,] values)
+            {
+                return values;
+            }
+            var cell = (object[,])Array.CreateInstance(typeof(object), new[] { 1, 1 }, new[] { 1, 1 });
+            cell[1, 1] = value;
+            return cell;
         }
         /// <summary>
         /// 列（または列の範囲）で値のある最終行の取得

@@ -329,6 +329,11 @@ namespace Extraction
 			// dlgConfigの呼び出し
 			SettingDlg dlgSetting = new SettingDlg(System.IO.Path.GetExtension(strFile).Equals(".csv", StringComparison.OrdinalIgnoreCase));
 			dlgSetting.Owner = this;
+			if (null != _CurSortCol && null != _CurAdorner)
+			{
+				AdornerLayer.GetAdornerLayer(_CurSortCol)?.Remove(_CurAdorner);
+			}
+			listView.Items.SortDescriptions!.Clear();
 			_CurSortCol = null!;
 			if (false == dlgSetting.ShowDialog() && dlgSetting.HeadUpdate)
 			{
@@ -700,7 +705,7 @@ namespace Extraction
 		/// <returns></returns>
 		public string HeadCheck(List<HeadData> list, SheetData sheet)
 		{
-			string strFile = cmbFile.Text;
+			string strFile = cmbFile.Text.Trim('"');
 			if (System.IO.Path.GetExtension(strFile).Equals(".csv", StringComparison.OrdinalIgnoreCase))
 			{
 				CsvLoad csv = new CsvLoad();

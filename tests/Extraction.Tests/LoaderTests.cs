@@ -87,6 +87,12 @@ namespace Extraction.Tests
 			File.WriteAllText(Path.Combine(_dir, "log.txt"), "x,y,z\r\n1,2,3\r\n");
 			Assert.Equal(string.Empty, new ExcelLoad().GetHeadData(list, Path.Combine(_dir, "log.txt"), Area("B", "C", name: "log")));
 			Assert.Equal(new[] { "y", "z" }, list.Select(h => h.Content));
+
+			// 1セルの範囲も 1 行 1 列の配列で返す
+			using var xl = new ExcelFile();
+			Assert.True(xl.Open(Path.Combine(_dir, "data.xlsx"), true) && xl.Sheets("List"));
+			Assert.Equal("品番", xl.ReadRange("C1")[1, 1]);
+			Assert.Equal(12.0, xl.ReadRange("D2", "D2")[1, 1]);
 		}
 
 		[Fact]

@@ -139,7 +139,6 @@ namespace Extraction
 			Settings.Default.ColumnOrder = string.Empty;
 			Settings.Default.ColumnWidth = string.Empty;
 			Settings.Default.ColumnSort = string.Empty;
-			main.listView.Items.SortDescriptions.Clear();
 
 			HeadUpdate = true;
 			// MainWindow.Config_Click は false と HeadUpdate で更新を判定する

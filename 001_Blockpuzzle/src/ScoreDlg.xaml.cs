@@ -92,7 +92,7 @@ namespace Blockpuzzle
         {
             // Hands the move to Windows through WM_SYSCOMMAND, as the native system menu would,
             // instead of moving the window in WPF code.
-            Win32API.SendMessage(Handle, (int)WindowMessage.SYSCOMMAND, new IntPtr(0xF010), IntPtr.Zero);
+            Win32API.SendMessage(Handle, (int)WindowMessage.SYSCOMMAND, (IntPtr)SysCommand.SC_MOVE, IntPtr.Zero);
         }
         //------------------------------------------------------------------------------
         //! @brief  　クリックイベント: 閉じる
@@ -120,8 +120,7 @@ namespace Blockpuzzle
                     new Point(0, 0),
                     PopupPrimaryAxis.Vertical
                 );
-            var pps = new CustomPopupPlacement[] { p };
-            return (pps);
+            return new CustomPopupPlacement[] { p };
         }
         //------------------------------------------------------------------------------
         //! @brief  　メニューを表示する

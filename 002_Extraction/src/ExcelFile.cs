@@ -383,11 +383,11 @@ namespace Extraction
         /// <summary>
         /// 領域で指定し読み出し
         /// </summary>
-        /// <param name="addresso"></param>
+        /// <param name="address"></param>
         /// <returns></returns>
-        public object[,] ReadRange(string addresso)
+        public object[,] ReadRange(string address)
         {
-            return ToArray(_worksheet.Range[addresso].Value);
+            return ToArray(_worksheet.Range[address].Value);
         }
         /// <summary>
         /// 1セルの値（配列でない）は 1 行 1 列の配列にする
@@ -480,18 +480,18 @@ namespace Extraction
                 range = _worksheet.Range[cell1];
                 double left = (double)range.Left;
                 double top = (double)range.Top;
-                double widtho;
+                double width;
                 double height;
                 if ("" != cell2)
                 {
                     range2 = _worksheet.Range[rcell1];
                     range3 = _worksheet.Range[rcell2];
-                    widtho = (double)range2.Width;
+                    width = (double)range2.Width;
                     height = (double)range3.Height;
                 }
                 else
                 {
-                    widtho = (double)range.Width;
+                    width = (double)range.Width;
                     height = (double)range.Height;
                 }
                 if (aspect)
@@ -505,7 +505,7 @@ namespace Extraction
                     shape.ScaleWidth(1, MsoTriState.msoTrue);
                     int marginWidth = 3;
                     int marginHeight = 3;
-                    double t1 = (double)(widtho / shape.Width);
+                    double t1 = (double)(width / shape.Width);
                     double t2 = (double)(height / shape.Height);
                     if (t2 < t1)
                     {
@@ -519,7 +519,7 @@ namespace Extraction
                     }
                     double pictureWidth = (double)shape.Width;
                     double pictureHeight = (double)shape.Height;
-                    left = left + (widtho - pictureWidth) / 2;
+                    left = left + (width - pictureWidth) / 2;
                     top = top + (height - pictureHeight) / 2;
                     shape.Delete();
                     shape = _worksheet.Shapes.AddPicture(imagefile,
@@ -530,19 +530,19 @@ namespace Extraction
                 }
                 else
                 {
-                    double marginW = widtho * 0.1;
+                    double marginW = width * 0.1;
                     double marginH = height * 0.1;
 
                     left = left + (marginW / 2);
                     top = top + (marginH / 2);
 
-                    widtho = widtho - marginW;
+                    width = width - marginW;
                     height = height - marginH;
                     shape = _worksheet.Shapes.AddPicture(imagefile,
                          MsoTriState.msoFalse,
                          MsoTriState.msoTrue,
                          (float)left, (float)top,
-                         (float)(widtho), (float)height);
+                         (float)(width), (float)height);
                 }
             }
             catch

@@ -71,7 +71,7 @@ namespace Extraction
 				string strSort = string.Empty;
 				if (null != _CurSortCol)
 				{
-					strSort = _CurSortCol.Tag as string + (0 == _CurSortType ? ",0" : SortType.Descending == _CurSortType ? ",1" : ",2");
+					strSort = (_CurSortCol.Tag as string) + (SortType.Ascending == _CurSortType ? ",0" : SortType.Descending == _CurSortType ? ",1" : ",2");
 				}
 				Properties.Settings.Default.ColumnSort = strSort;
 				// Column
@@ -626,7 +626,7 @@ namespace Extraction
 		/// <param name="order"></param>
 		/// <param name="data"></param>
 		/// <returns></returns>
-		private GridViewColumn SetColumHead(int order, HeadData data, int heigh = 26)
+		private GridViewColumn SetColumHead(int order, HeadData data, int height = 26)
 		{
 			string strTag = $"DIM[{order}]";
 
@@ -640,7 +640,7 @@ namespace Extraction
 			{
 				Tag = strTag,
 				Content = data.Content,
-				Height = heigh,
+				Height = height,
 				ContextMenu = (FindResource("popHead") as ContextMenu)!
 			};
 

@@ -466,7 +466,7 @@ namespace Extraction
         public bool SetPicture(string cell1, string cell2, string imagefile,
             bool aspect = true, bool delete = false)
         {
-            if (!ExcelUtil.GetCellAarea(cell1, cell2, out string rcell1, out string rcell2))
+            if (!ExcelUtil.GetCellArea(cell1, cell2, out string rcell1, out string rcell2))
             {
                 return false;
             }

@@ -90,10 +90,10 @@ namespace Extraction
         public static bool areaCheck(string cell1, string cell2)
         {
             string cellW, cellH;
-            return GetCellAarea(cell1, cell2, out cellW, out cellH);
+            return GetCellArea(cell1, cell2, out cellW, out cellH);
         }
 
-        public static bool GetCellAarea(string cell1, string cell2, out string cellW, out string cellH)
+        public static bool GetCellArea(string cell1, string cell2, out string cellW, out string cellH)
         {
             cellW = "";
             cellH = "";

@@ -76,15 +76,13 @@ namespace Extraction
                 if (cnt == sheet.HeadLine)
                 {
                     string[] strArray = str.TrimEnd().Split(',');
-                    List<string> strList = new();
-                    strList.AddRange(strArray);
 
                     long minColum = ExcelUtil.FromBase26(sheet.MinColum);
                     long maxColum = ExcelUtil.FromBase26(sheet.MaxColum);
 
                     // エラーチェック
                     if (string.IsNullOrEmpty(ExcelLoad.ColumCheck(sheet.MinColum, sheet.MaxColum, sheet.HeadLine, sheet.HeadLine))
-                     || strList.Count < minColum)
+                     || strArray.Length < minColum)
                     {
                         return Properties.Resources.E_AREA;
                     }
@@ -95,7 +93,7 @@ namespace Extraction
 
                     // カラム名とリストに設定
                     long col = 1;
-                    foreach (string s in strList)
+                    foreach (string s in strArray)
                     {
                         if (minColum <= col && col <= maxColum)
                         {
@@ -141,13 +139,11 @@ namespace Extraction
                 if (sheet.MinLine <= cnt && cnt <= sheet.MaxLine)
                 {
                     string[] strArray = str.TrimEnd().Split(',');
-                    List<string> strList = new();
-                    strList.AddRange(strArray);
 
                     long col = 1;
                     int i = 0;
                     ColumData cols = new(size);
-                    foreach (string s in strList)
+                    foreach (string s in strArray)
                     {
                         if (minColum <= col && col <= maxColum)
                         {

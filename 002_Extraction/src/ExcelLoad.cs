@@ -114,15 +114,14 @@ namespace Extraction
 		        var RowSize = items.GetLength(0);
                 for (int row = 1; row <= RowSize; row++)
                 {
-                    var dims = items;
-                    var ColumSize = dims.GetLength(1);
+                    var ColumSize = items.GetLength(1);
                     var data = new ColumData(ColumSize);
                     int index = 0;
                     for (int col = 1; col <= ColumSize; col++)
                     {
                         if (col1 + col - 1 <= col2)
                         {
-                            data.DIM[index] = dims[row, col]?.ToString();
+                            data.DIM[index] = items[row, col]?.ToString();
                             index++;
                         }
                     }

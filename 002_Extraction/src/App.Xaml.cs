@@ -50,8 +50,8 @@ namespace Extraction
             base.OnStartup(e);
 
             // ユーザー用フォルダを作成してディレクトリを変更する
-            StoreApp = Libs.GetStoreLocal(Environment.GetCommandLineArgs()[0], "YOUR_STORE_PACKAGE_ID", out string appFx);
-            WorkPath = AssemblyData.GetFilePath(Assembly.GetExecutingAssembly(), appFx);
+            StoreApp = Libs.GetStoreLocal(Environment.GetCommandLineArgs()[0], "YOUR_STORE_PACKAGE_ID", out string localPath);
+            WorkPath = AssemblyData.GetFilePath(Assembly.GetExecutingAssembly(), localPath);
 
             // 引数の解析
             string urlLang = string.Empty;

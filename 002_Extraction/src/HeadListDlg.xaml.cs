@@ -41,15 +41,15 @@ namespace Extraction
 		/// <param name="shown">表示中の列 (表示順)</param>
 		/// <param name="all">すべての列</param>
 		/// <param name="position">ウィンドウ位置</param>
-		/// <param name="flag">true:チェックなしでも OK できる</param>
-		public HeadListDlg(Window owner, GridViewColumnCollection shown, GridViewColumn[] all, string position, bool flag)
+		/// <param name="allowEmpty">true:チェックなしでも OK できる</param>
+		public HeadListDlg(Window owner, GridViewColumnCollection shown, GridViewColumn[] all, string position, bool allowEmpty)
 		{
 			InitializeComponent();
 
 			Owner = owner;
 			Title = Properties.Resources.M_Setting;
 			_Position = DlgPosition = position ?? string.Empty;
-			_AllowEmpty = flag;
+			_AllowEmpty = allowEmpty;
 
 			// 表示中の列 (チェックあり) → 残りの列 (チェックなし)
 			foreach (GridViewColumn col in shown)
